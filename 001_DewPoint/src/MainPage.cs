@@ -87,9 +87,8 @@ namespace DewPoint
                 if (DewPoint.IsNumber && Temperature.IsNumber)
                 {
                     // When wet-bulb mode becomes unavailable, humidity is recomputed as a dew
-                    // point calculation. This happens only when the stored dew point exceeds the
-                    // temperature.
-                    if (Convert.ToDouble(DewPoint.Text) > Convert.ToDouble(Temperature.Text))
+                    // point calculation, for a dew point that does not exceed the temperature.
+                    if (Convert.ToDouble(DewPoint.Text) <= Convert.ToDouble(Temperature.Text))
                     {
                         RelHumidity.Text = CalcRelHumidity();
                         await SetArrow();
@@ -154,7 +153,7 @@ namespace DewPoint
                 }
             }
 
-            ObservableCollection<string> comboSourceList = new ObservableCollection<string>() { "Dew Point", "Wet Bulb" };
+            ObservableCollection<string> comboSourceList = new ObservableCollection<string>() { "Dew Point:", "Wet Bulb:" };
             comboMode.DataSource = comboSourceList;
         }
 
@@ -708,10 +707,10 @@ namespace DewPoint
                 double WChillMaxAxis = 0;
                 double WChillMinAxis = 0;
 
-                // Gauge spans -90–40 °F (-66.78–4.444 °C), and colder values are clamped to the
+                // Gauge spans -90–40 °F (-67.78–4.444 °C), and colder values are clamped to the
                 // bottom. For example, -25 °F gives 1 - (65 / 130) = 0.5 of the bar width.
                 WChillMaxAxis = ((bool)rbC.IsChecked) ? 4.444 : 40;
-                WChillMinAxis = ((bool)rbC.IsChecked) ? -66.78 : -90;
+                WChillMinAxis = ((bool)rbC.IsChecked) ? -67.78 : -90;
                 double dWindChill = Convert.ToDouble(LblWindChill.Text);
                 if (dWindChill < WChillMinAxis) dWindChill = WChillMinAxis;
 
