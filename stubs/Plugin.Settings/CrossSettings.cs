@@ -34,7 +34,7 @@ namespace Plugin.Settings
     {
         public static string FilePath
         {
-            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Plugin.Settings", "settings.txt"); }
+            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "Plugin.Settings", "settings.txt"); }
         }
 
         // One "key=value" line per setting, the value escaped so that any text fits on its line.

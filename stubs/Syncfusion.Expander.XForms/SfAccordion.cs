@@ -1,7 +1,7 @@
 // Stand-in for Syncfusion's SfAccordion and AccordionItem (Syncfusion.Expander.XForms), which NuGet
 // does not serve here: only the members DewPoint uses. The accordion stacks its items; an item shows
 // its header, and its content only while it is expanded. A collapsed item keeps its content laid out
-// at its full width, folded to no height, so the sizes that the content's views report stay true.
+// at its full size, clipped away, so the sizes that the content's views report stay true.
 using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
@@ -25,6 +25,11 @@ namespace Syncfusion.XForms.Accordion
 
         View header;
         View content;
+
+        public AccordionItem()
+        {
+            IsClippedToBounds = true;
+        }
 
         public View Header
         {
@@ -74,7 +79,8 @@ namespace Syncfusion.XForms.Accordion
             }
             if (content != null)
             {
-                LayoutChildIntoBoundingRegion(content, new Rectangle(x, y + headerHeight, width, IsExpanded ? Math.Max(0, height - headerHeight) : 0));
+                double contentHeight = IsExpanded ? height - headerHeight : content.Measure(width, double.PositiveInfinity, MeasureFlags.IncludeMargins).Request.Height;
+                LayoutChildIntoBoundingRegion(content, new Rectangle(x, y + headerHeight, width, Math.Max(0, contentHeight)));
             }
         }
     }

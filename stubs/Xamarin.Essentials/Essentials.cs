@@ -120,7 +120,7 @@ namespace Xamarin.Essentials
     {
         static string FilePath
         {
-            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Xamarin.Essentials", "versions.txt"); }
+            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "Xamarin.Essentials", "versions.txt"); }
         }
 
         public static string CurrentVersion
