@@ -458,7 +458,7 @@ namespace DewPoint
             await Navigation.PushAsync(new IndoorHumidityInfoPage());
         }
 
-        private async void CheckPurchaseOr7DayTrial()
+        private async Task<bool> CheckPurchaseOr7DayTrial()
         {
             if (!Settings.UpgradePurchased)
             {
@@ -513,9 +513,8 @@ namespace DewPoint
                                         await InAppBilling.Process();
 
                                     // While the limit is reached and the user has not upgraded,
-                                    // the last cached weather is shown instead. The return stops
-                                    // RetrieveWeatherData's own continuation from this method
-                                    // only, not the caller.
+                                    // the last cached weather is shown instead, and false stops
+                                    // RetrieveWeatherData before it fetches or counts.
                                     if (!Settings.UpgradePurchased)
                                     {
                                         Temperature.Text = ((bool)rbF.IsChecked) ? Settings.sTemp : Utils.sFtoC(Settings.sTemp);
@@ -526,7 +525,7 @@ namespace DewPoint
                                         DewPoint.Text = CalcDewPoint();
                                         LastCalced = "RelHumidity";
                                         await SetArrow();
-                                        return;
+                                        return false;
                                     }
                                     tlbrLocate.IconImageSource = "ic_pin_drop_black_48dp.png";
                                 }
@@ -535,6 +534,7 @@ namespace DewPoint
                     }
                 }
             }
+            return true;
         }
 
         private double CalcHeatIndexF()
@@ -903,7 +903,8 @@ namespace DewPoint
             if (status != PermissionStatus.Granted)
                 return;
 
-            CheckPurchaseOr7DayTrial();
+            if (!await CheckPurchaseOr7DayTrial())
+                return;
 
             WaitIndicator.IsVisible = true;
             WaitIndicator.IsRunning = true;
@@ -965,7 +966,7 @@ namespace DewPoint
                         // for either scale when it is read back.
                         Settings.sTemp = ((bool)rbC.IsChecked) ? Utils.sCtoF(Temperature.Text) : Temperature.Text;
                         Settings.sRelHum = RelHumidity.Text;
-                        Settings.sWindSpeed = EntWindSpeed.Text;
+                        Settings.sWindSpeed = wr.Wind.Speed.ToString("0");
                         Settings.sLocation = wr.Name;
                         break;
                 }

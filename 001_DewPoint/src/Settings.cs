@@ -111,7 +111,8 @@ namespace DewPoint
         }
 
         /// <summary>
-        /// Stored as text; its units come from WindUnits, not from sUnits.
+        /// Stored as text in mph, as the weather service gives it; WindUnits picks the unit it is
+        /// shown in when °C is chosen.
         /// </summary>
         public static string sWindSpeed
         {
