@@ -30,6 +30,8 @@ namespace AndroidStandIn
         static readonly BindablePropertyKey IsFocusedKey = (BindablePropertyKey)typeof(VisualElement)
             .GetField("IsFocusedPropertyKey", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).GetValue(null);
 
+        static readonly object AlertReceiver = new object();
+
         readonly BlockingCollection<Action> mainLoop = new BlockingCollection<Action>();
         readonly List<AlertArguments> alerts = new List<AlertArguments>();
         readonly MainLoopContext context;
@@ -42,7 +44,9 @@ namespace AndroidStandIn
             Device.PlatformServices = this;
             Device.Info = new ScreenInfo();
             DependencyService.Register<ISystemResourcesProvider, SystemResources>();
-            MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, alert) => alerts.Add(alert));
+            // One phone at a time takes the app's alerts.
+            MessagingCenter.Unsubscribe<Page, AlertArguments>(AlertReceiver, Page.AlertSignalName);
+            MessagingCenter.Subscribe<Page, AlertArguments>(AlertReceiver, Page.AlertSignalName, (page, alert) => alerts.Add(alert));
         }
 
         public App App { get; private set; }

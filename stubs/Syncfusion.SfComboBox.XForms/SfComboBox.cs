@@ -1,6 +1,6 @@
 // Stand-in for Syncfusion's SfComboBox (Syncfusion.SfComboBox.XForms), which NuGet does not serve
 // here: only the members DewPoint uses. An index set before the items arrive takes effect when they
-// do, and SelectionChanged is raised only when an item is selected.
+// do, and SelectionChanged is raised only when another item comes to be selected.
 using System;
 using System.Collections;
 using System.Linq;
@@ -19,6 +19,8 @@ namespace Syncfusion.XForms.ComboBox
             propertyChanged: (bindable, oldValue, newValue) => ((SfComboBox)bindable).RaiseSelectionChanged());
         public static readonly BindableProperty SelectedIndexProperty = BindableProperty.Create(nameof(SelectedIndex), typeof(int), typeof(SfComboBox), -1,
             propertyChanged: (bindable, oldValue, newValue) => ((SfComboBox)bindable).RaiseSelectionChanged());
+
+        object selected;
 
         public event EventHandler<SelectionChangedEventArgs> SelectionChanged;
 
@@ -42,6 +44,11 @@ namespace Syncfusion.XForms.ComboBox
         void RaiseSelectionChanged()
         {
             object item = SelectedIndex >= 0 ? SelectedItem : null;
+            if (Equals(item, selected))
+            {
+                return;
+            }
+            selected = item;
             if (item != null)
             {
                 SelectionChanged?.Invoke(this, new SelectionChangedEventArgs { Value = item });

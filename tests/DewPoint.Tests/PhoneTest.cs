@@ -21,7 +21,7 @@ namespace DewPoint.Tests
         static readonly string DataFolder = Path.Combine(Path.GetTempPath(), "DewPoint.Tests." + Environment.ProcessId);
         static readonly Lazy<string> Weather = new Lazy<string>(StartWeatherService);
 
-        protected readonly Phone Phone;
+        protected Phone Phone;
         protected readonly StoreStandIn Store = new StoreStandIn();
 
         protected PhoneTest()
@@ -44,6 +44,14 @@ namespace DewPoint.Tests
             Settings.EnableAutoWeatherDataFill = autoWeather;
             Phone.Start();
             return Phone.Do("ok");
+        }
+
+        // The app started again, as after the user closed it.
+        protected string Restart()
+        {
+            App.IsAppStarted = true;
+            Phone = new Phone();
+            return Phone.Start();
         }
 
         protected T View<T>(string name) where T : class
