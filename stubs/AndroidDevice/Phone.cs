@@ -237,20 +237,22 @@ namespace AndroidStandIn
         {
             if (alerts.Count == 0)
             {
-                throw new InvalidOperationException("No alert is open.");
+                throw new ArgumentException("No alert is open.");
             }
             AlertArguments alert = alerts[0];
             alerts.RemoveAt(0);
             alert.SetResult(ok && alert.Accept != null);
         }
 
-        // Finds a view or toolbar item of the current page by its x:Name, else by the text it shows.
+        // Finds a view on the screen or a toolbar item of the current page by its x:Name, else by the
+        // text it shows.
         public T Find<T>(string name) where T : class
         {
             Page page = CurrentPage;
-            if (page.FindByName(name) is T named)
+            object named = page.FindByName(name);
+            if (named is T && (named is ToolbarItem || VisibleViews(page).Contains(named)))
             {
-                return named;
+                return (T)named;
             }
             object byText = (object)page.ToolbarItems.FirstOrDefault(item => item.Text == name)
                 ?? VisibleViews(page).FirstOrDefault(view => TextOf(view) == name);

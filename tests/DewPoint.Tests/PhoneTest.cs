@@ -54,9 +54,10 @@ namespace DewPoint.Tests
             return Phone.Start();
         }
 
+        // A view of the current page, shown or not.
         protected T View<T>(string name) where T : class
         {
-            return Phone.Find<T>(name);
+            return (T)Phone.CurrentPage.FindByName(name);
         }
 
         protected string Text(string name)

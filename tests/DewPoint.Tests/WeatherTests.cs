@@ -48,7 +48,7 @@ namespace DewPoint.Tests
             Start();
             Do("tap Locate", "cancel");
             Locate("39.7,-105.0");
-            Do("type Temperature 10", "type EntWindSpeed 1", "tap Locate");
+            Do("type Temperature 30", "tap Locate");
             Assert.Equal("Weather for: Miami", View<Label>("lblLocation").Text);
             Assert.Equal("32", Text("Temperature"));
             Assert.Equal("4", Text("EntWindSpeed"));
