@@ -93,7 +93,8 @@ namespace AndroidStandIn
                     RunOnMainLoop(() =>
                     {
                         SfComboBox combo = Find<SfComboBox>(name);
-                        combo.SelectedIndex = combo.DataSource.Cast<object>().Select(item => item.ToString()).ToList().IndexOf(rest);
+                        int index = combo.DataSource.Cast<object>().Select(item => item.ToString()).ToList().IndexOf(rest);
+                        combo.SelectedIndex = index >= 0 ? index : throw new ArgumentException("No item " + rest + " in " + name + ".");
                     });
                     break;
                 case "back":
@@ -118,11 +119,7 @@ namespace AndroidStandIn
         // Runs the main loop for a while, as time passes with the phone in the hand.
         public void Wait(TimeSpan time)
         {
-            DateTime end = DateTime.Now + time;
-            while (DateTime.Now < end)
-            {
-                RunUntilSettled(end - DateTime.Now);
-            }
+            RunUntilSettled(time, true);
             RunUntilSettled(Timeout.InfiniteTimeSpan);
         }
 
@@ -133,8 +130,8 @@ namespace AndroidStandIn
         }
 
         // Settled: nothing is queued, and no async handler of the app is running but those that wait
-        // for an alert's answer. Returns early when the time given runs out.
-        public void RunUntilSettled(TimeSpan limit)
+        // for an alert's answer. Returns early when the time given runs out; with wholeTime, only then.
+        public void RunUntilSettled(TimeSpan limit, bool wholeTime = false)
         {
             SynchronizationContext previous = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(context);
@@ -149,7 +146,7 @@ namespace AndroidStandIn
                         action();
                         continue;
                     }
-                    if (context.Running <= alerts.Count || DateTime.Now >= end)
+                    if (context.Running <= alerts.Count && !wholeTime || DateTime.Now >= end)
                     {
                         return;
                     }

@@ -39,7 +39,7 @@ namespace AndroidStandIn
                         shown = phone.Do(command);
                         Console.Write(shown);
                     }
-                    catch (ArgumentException e)
+                    catch (Exception e) when (e is ArgumentException || e is FormatException)
                     {
                         Console.WriteLine(e.Message);
                     }
