@@ -12,7 +12,7 @@ namespace DewPoint.Models
         public Coord Coordinates { get; set; } = new Coord();
 
         [JsonProperty("sys")]
-        public Sys System { get; set; } = new Sys();
+        public Sys Sys { get; set; } = new Sys();
 
         [JsonProperty("weather")]
         public List<Weather> Weather { get; set; } = new List<Weather>();
