@@ -3,7 +3,6 @@
 // would, shows the current page as text, takes the user's typing and touches as commands, shows
 // alerts and takes their answers, and follows navigation.
 using System;
-using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
@@ -180,14 +179,14 @@ namespace AndroidStandIn
             {
                 EnablePlatform(child);
             }
-            if (root is Page page && NavigationPage.GetTitleView(page) is View titleView)
+            if (root is Page page)
             {
-                EnablePlatform(titleView);
-            }
-            if (root is Page watched)
-            {
-                watched.DescendantAdded -= OnDescendantAdded;
-                watched.DescendantAdded += OnDescendantAdded;
+                if (NavigationPage.GetTitleView(page) is View titleView)
+                {
+                    EnablePlatform(titleView);
+                }
+                page.DescendantAdded -= OnDescendantAdded;
+                page.DescendantAdded += OnDescendantAdded;
             }
         }
 

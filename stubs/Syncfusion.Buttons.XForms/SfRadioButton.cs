@@ -15,7 +15,6 @@ namespace Syncfusion.XForms.Buttons
     public class CheckedChangedEventArgs : EventArgs
     {
         public SfRadioButton CurrentItem { get; internal set; }
-        public SfRadioButton PreviousItem { get; internal set; }
     }
 
     public class SfRadioButton : View
@@ -76,13 +75,11 @@ namespace Syncfusion.XForms.Buttons
 
         internal void OnButtonChecked(SfRadioButton current)
         {
-            SfRadioButton previous = null;
             foreach (SfRadioButton other in Children.OfType<SfRadioButton>().Where(b => b != current && b.IsChecked == true))
             {
-                previous = other;
                 other.IsChecked = false;
             }
-            CheckedChanged?.Invoke(this, new CheckedChangedEventArgs { CurrentItem = current, PreviousItem = previous });
+            CheckedChanged?.Invoke(this, new CheckedChangedEventArgs { CurrentItem = current });
         }
     }
 }
