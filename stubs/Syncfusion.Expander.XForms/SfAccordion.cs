@@ -1,7 +1,8 @@
 // Stand-in for Syncfusion's SfAccordion and AccordionItem (Syncfusion.Expander.XForms), which NuGet
 // does not serve here: only the members DewPoint uses. The accordion stacks its items; an item shows
-// its header, and its content only while it is expanded. A collapsed item keeps its content laid out
-// at its full size, clipped away, so the sizes that the content's views report stay true.
+// its header, and its content only while it is expanded; a tap on the header opens or closes it. A
+// collapsed item keeps its content laid out at its full size, clipped away, so the sizes that the
+// content's views report stay true.
 using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
@@ -23,12 +24,14 @@ namespace Syncfusion.XForms.Accordion
         public static readonly BindableProperty IsExpandedProperty = BindableProperty.Create(nameof(IsExpanded), typeof(bool), typeof(AccordionItem), false,
             propertyChanged: (bindable, oldValue, newValue) => ((AccordionItem)bindable).InvalidateLayout());
 
+        readonly TapGestureRecognizer headerTap = new TapGestureRecognizer();
         View header;
         View content;
 
         public AccordionItem()
         {
             IsClippedToBounds = true;
+            headerTap.Tapped += (sender, e) => IsExpanded = !IsExpanded;
         }
 
         public View Header
@@ -36,8 +39,13 @@ namespace Syncfusion.XForms.Accordion
             get { return header; }
             set
             {
-                if (header != null) Children.Remove(header);
+                if (header != null)
+                {
+                    header.GestureRecognizers.Remove(headerTap);
+                    Children.Remove(header);
+                }
                 header = value;
+                header.GestureRecognizers.Add(headerTap);
                 Children.Insert(0, value);
             }
         }
