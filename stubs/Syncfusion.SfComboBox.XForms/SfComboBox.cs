@@ -43,7 +43,7 @@ namespace Syncfusion.XForms.ComboBox
 
         void RaiseSelectionChanged()
         {
-            object item = SelectedIndex >= 0 ? SelectedItem : null;
+            object item = SelectedItem;
             if (Equals(item, selected))
             {
                 return;
