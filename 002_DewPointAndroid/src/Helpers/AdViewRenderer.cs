@@ -28,27 +28,26 @@ namespace DewPoint.Android.Helpers
             {
                 CreateAdView();
                 SetNativeControl(adView);
-                if (e.NewElement != null)
-                {
-                    // Handlers are hooked only on the call that creates the native view, so
-                    // element changes after that keep the current subscription.
-                    AdControlView view = (AdControlView)e.NewElement;
-                    view.RaiseRefreshAd += HandleRefreshAd;
-                }
-                if (e.OldElement != null)
-                {
-                    AdControlView view = (AdControlView)e.OldElement;
-                    view.RaiseRefreshAd -= HandleRefreshAd;
-                }
+            }
+            if (e.NewElement != null)
+            {
+                AdControlView view = (AdControlView)e.NewElement;
+                view.RaiseRefreshAd += HandleRefreshAd;
+            }
+            if (e.OldElement != null)
+            {
+                AdControlView view = (AdControlView)e.OldElement;
+                view.RaiseRefreshAd -= HandleRefreshAd;
             }
         }
 
         /// <summary>
-        /// Each refresh builds a new AdView with its own ad request and swaps it in as the native
-        /// control.
+        /// Each refresh destroys the current AdView, then builds a new one with its own ad request
+        /// and swaps it in as the native control.
         /// </summary>
         private void HandleRefreshAd()
         {
+            adView.Destroy();
             CreateAdView();
             SetNativeControl(adView);
         }
