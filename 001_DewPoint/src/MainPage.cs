@@ -437,6 +437,7 @@ namespace DewPoint
                 ImgSave.IsVisible = true;
 
                 // Start up timer.
+                Timer15Sec?.Dispose();
                 AutoResetEvent autoEvent = new AutoResetEvent(false);
                 Timer15Sec = new Timer(TimerFinished, autoEvent, 15000, 15000);
             }
@@ -839,7 +840,7 @@ namespace DewPoint
                 }
 
                 AccItemComfortLevelGraphic.IsExpanded = false;
-                AccItemWindChillGraphic.IsExpanded = true;
+                AccItemWindChillGraphic.IsExpanded = false;
                 AccItemHeatIndexGraphic.IsExpanded = true;
                 AccItemWindSpeed.IsExpanded = false;
                 return DisplayMode.HeatIndex;

@@ -185,6 +185,7 @@ namespace DewPoint.Tests
             Do("tap rb" + scale, "type Temperature " + temperature);
             Assert.True(View<AccordionItem>(expanded).IsExpanded);
             Assert.Equal(expanded == "AccItemComfortLevelGraphic", View<AccordionItem>("AccItemComfortLevelGraphic").IsExpanded);
+            Assert.Equal(expanded == "AccItemWindChillGraphic", View<AccordionItem>("AccItemWindChillGraphic").IsExpanded);
         }
 
         [Fact]
@@ -221,7 +222,7 @@ namespace DewPoint.Tests
         }
 
         [Fact]
-        public void IndoorEstimateWarnsAboveSixtyEightAndHidesTheSaveIconAfterFifteenSeconds()
+        public void IndoorEstimateWarnsAboveSixtyEightAndHidesTheSaveIconFifteenSecondsAfterTheLastEstimate()
         {
             Start();
             Do("tap rbF", "type Temperature 70", "type DewPoint 50");
@@ -231,7 +232,11 @@ namespace DewPoint.Tests
             Do("tap btnEstHumidity", "cancel");
             Assert.Equal("75", Text("Temperature"));
             Assert.True(View<Image>("ImgSave").IsVisible);
-            Phone.Wait(TimeSpan.FromSeconds(16));
+            Phone.Wait(TimeSpan.FromSeconds(10));
+            Do("tap btnEstHumidity", "cancel");
+            Phone.Wait(TimeSpan.FromSeconds(6));
+            Assert.True(View<Image>("ImgSave").IsVisible);
+            Phone.Wait(TimeSpan.FromSeconds(10));
             Assert.False(View<Image>("ImgSave").IsVisible);
         }
 
