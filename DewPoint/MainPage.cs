@@ -569,7 +569,7 @@ namespace DewPoint
             // K5,K6,K7,K8,K9,K10,K11 from: Bolton, D. (1980), Mon. Wea. Rev., Vol 108, 
             // pg. 1046 Computation of equivalent potential temperature calculation
 
-            double dTemp_F = 0;
+            double dRelHum = 0;
             double dTemp = Convert.ToDouble(Temperature.Text);
             double dDewPt = Convert.ToDouble(DewPoint.Text);
             // The formulas take °C, so Fahrenheit entries are converted first. Both fields are
@@ -585,19 +585,19 @@ namespace DewPoint
                 // Magnus form: relative humidity is the ratio of saturation vapour pressure at the
                 // dew point to that at the air temperature. Example: 20 °C air with a 10 °C dew
                 // point gives exp(0.6966) / exp(1.3402) = 2.007 / 3.820, which returns "53".
-                dTemp_F = 100 * Math.Exp(DpK1 * dDewPt / (DpK2 + dDewPt)) / Math.Exp(DpK1 * dTemp / (DpK2 + dTemp));
+                dRelHum = 100 * Math.Exp(DpK1 * dDewPt / (DpK2 + dDewPt)) / Math.Exp(DpK1 * dTemp / (DpK2 + dTemp));
             }
             else
             {
-                double dTemp_K = WbK1 * Math.Exp(WbK2 * dTemp / (WbK3 + dTemp));
+                double dSatVapPress = WbK1 * Math.Exp(WbK2 * dTemp / (WbK3 + dTemp));
                 // Wet-bulb mode: the dew point field holds a wet-bulb reading. Actual vapour
                 // pressure is the saturation pressure at the wet bulb minus a psychrometer term in
                 // (T - Tw). Dividing by the saturation pressure at T gives the percentage.
-                dTemp_F = (WbK1 * Math.Exp(WbK2 * dDewPt / (WbK3 + dDewPt)) - WbK4 * (1 + 0.00115 * dDewPt) * (dTemp - dDewPt)) / dTemp_K * 100;
+                dRelHum = (WbK1 * Math.Exp(WbK2 * dDewPt / (WbK3 + dDewPt)) - WbK4 * (1 + 0.00115 * dDewPt) * (dTemp - dDewPt)) / dSatVapPress * 100;
             }
 
             LastCalced = "RelHumidity";
-            return dTemp_F.ToString("0");
+            return dRelHum.ToString("0");
         }
 
         private string CalcDewPoint()
@@ -608,7 +608,7 @@ namespace DewPoint
             // K5,K6,K7,K8,K9,K10,K11 from: Bolton, D. (1980), Mon. Wea. Rev., Vol 108, 
             // pg. 1046 Computation of equivalent potential temperature calculation
 
-            double dTemp_F = 0;
+            double dResult = 0;
             double dTemp = Convert.ToDouble(Temperature.Text);
             if (Convert.ToBoolean(rbF.IsChecked))
                 dTemp = Utils.FtoC(dTemp);
@@ -620,20 +620,20 @@ namespace DewPoint
                 // Inverse of the Magnus ratio used in CalcRelHumidity. Math.Log(0) is negative
                 // infinity, so 0 % humidity gives no finite dew point, and the "0" format then
                 // prints an infinity symbol instead of a number.
-                dTemp_F = DpK2 * (Math.Log(dRelHum / 100) + DpK1 * dTemp / (DpK2 + dTemp)) / (DpK1 - Math.Log(dRelHum / 100) - DpK1 * dTemp / (DpK2 + dTemp));
+                dResult = DpK2 * (Math.Log(dRelHum / 100) + DpK1 * dTemp / (DpK2 + dTemp)) / (DpK1 - Math.Log(dRelHum / 100) - DpK1 * dTemp / (DpK2 + dTemp));
             }
             else
             {
                 // Wet-bulb estimate from temperature in °C and humidity in percent. The result is
                 // in °C and is converted back below when Fahrenheit is selected.
-                dTemp_F = dTemp * Math.Atan(WbK5 * Math.Pow((dRelHum + WbK6), 0.5)) + Math.Atan(dTemp + dRelHum) - Math.Atan(dRelHum - WbK7) + WbK8 * Math.Pow(dRelHum, 1.5) * Math.Atan(WbK9 * dRelHum) - WbK10;
+                dResult = dTemp * Math.Atan(WbK5 * Math.Pow((dRelHum + WbK6), 0.5)) + Math.Atan(dTemp + dRelHum) - Math.Atan(dRelHum - WbK7) + WbK8 * Math.Pow(dRelHum, 1.5) * Math.Atan(WbK9 * dRelHum) - WbK10;
             }
 
             if (Convert.ToBoolean(rbF.IsChecked))
-                dTemp_F = Utils.CtoF(dTemp_F);
+                dResult = Utils.CtoF(dResult);
 
             LastCalced = "DewPoint";
-            return dTemp_F.ToString("0");
+            return dResult.ToString("0");
         }
 
         private double CalcWindChillF()

@@ -29,7 +29,7 @@ namespace DewPoint
             {
                 this.rbMPS.IsChecked = true;
             }
-            this.cbDisableAutoData.IsChecked = Settings.EnableAutoWeatherDataFill;
+            this.cbEnableAutoData.IsChecked = Settings.EnableAutoWeatherDataFill;
         }
 
         protected override void OnDisappearing()
@@ -50,8 +50,7 @@ namespace DewPoint
             {
                 Settings.WindUnits = "MPS";
             }
-            // Despite its name, a ticked cbDisableAutoData turns automatic weather retrieval on.
-            if (this.cbDisableAutoData.IsChecked)
+            if (this.cbEnableAutoData.IsChecked)
             {
                 Settings.EnableAutoWeatherDataFill = true;
             } else

@@ -26,7 +26,7 @@ namespace DewPoint
             // Bands run in ascending speed, and within each band from the coldest threshold up to
             // "A" at 100. Both orders matter, because the first matching row wins. Example: speed
             // 12, chill -50 skips bands 5 and 10, fails D (-76) and matches C (-43).
-            List<Tuple<string, int, int>> someArray = new List<Tuple<string, int, int>>() {
+            List<Tuple<string, int, int>> chartZones = new List<Tuple<string, int, int>>() {
                 // Wind speed up to 5km/h
                 Tuple.Create("C",-55, 5), Tuple.Create("B",-19,  5), Tuple.Create("A",100,  5),
 
@@ -64,7 +64,7 @@ namespace DewPoint
 
             // A row matches when speed is at or below its band and chill is at or below its
             // threshold.
-            foreach (Tuple<string, int, int> currentItem in someArray)
+            foreach (Tuple<string, int, int> currentItem in chartZones)
             {
                 if (windSpeed <= currentItem.Item3 && windChill <= currentItem.Item2)
                 {

@@ -31,7 +31,7 @@ namespace DewPoint.Tests
         {
             Environment.SetEnvironmentVariable("DEVICE_LOCATION", "25.8,-80.2");
             Start(autoWeather: true);
-            Do("cancel", "tap Settings", "tap cbDisableAutoData", "back");
+            Do("cancel", "tap Settings", "tap cbEnableAutoData", "back");
             Assert.False(Settings.EnableAutoWeatherDataFill);
             Settings.LastDateRetrieval = DateTime.MinValue;
             Restart();
