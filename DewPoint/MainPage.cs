@@ -332,7 +332,6 @@ namespace DewPoint
 
         private void RbC_StateChanged(object sender, Syncfusion.XForms.Buttons.StateChangedEventArgs e)
         {
-            SfRadioButton rb = (SfRadioButton)sender;
             if (rbC.IsChecked != false)
             {
                 // Switching scale converts the entered values and labels in place, rounding to
@@ -354,7 +353,6 @@ namespace DewPoint
 
         private void RbF_StateChanged(object sender, Syncfusion.XForms.Buttons.StateChangedEventArgs e)
         {
-            SfRadioButton rb = (SfRadioButton)sender;
             if (rbF.IsChecked != false)
             {
                 if (Temperature.IsNumber) Temperature.Text = Utils.CtoF(Convert.ToDouble(Temperature.Text)).ToString("0");
@@ -408,8 +406,6 @@ namespace DewPoint
         {
             // Parks the wind chill arrow at the right end of its bar immediately.
             await ArrowWindChill.TranslateTo(1 * ColorBarHI.Width, 0, 0, Easing.Linear);
-
-            Button btnEstHumidity = (Button)sender;
 
             if (Temperature.IsNumber)
                 if (Temperature.ToDoubleF(rbC, rbF) > 68)
@@ -757,15 +753,11 @@ namespace DewPoint
 
         private string HeatIndexWarning(double heatIndex)
         {
-            double   dHeatIndex;
-            dHeatIndex = heatIndex;
             // Bands in °F: below 91, 91–102, 103–125, and 126 or above. The input must be in °F,
             // not the displayed °C value.
-            if (dHeatIndex < 91) return AppResource.HeatIndexWarningCaution;
-            dHeatIndex = heatIndex;
-            if (dHeatIndex >= 91 & dHeatIndex < 103) return AppResource.HeatIndexWarningExtremeCaution;
-            dHeatIndex = heatIndex;
-            if (dHeatIndex >= 103 & dHeatIndex < 126) return AppResource.HeatIndexWarningDanger;
+            if (heatIndex < 91) return AppResource.HeatIndexWarningCaution;
+            if (heatIndex >= 91 & heatIndex < 103) return AppResource.HeatIndexWarningExtremeCaution;
+            if (heatIndex >= 103 & heatIndex < 126) return AppResource.HeatIndexWarningDanger;
             return AppResource.HeatIndexWarningExtremeDanger;
         }
 

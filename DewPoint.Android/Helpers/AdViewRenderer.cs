@@ -60,10 +60,7 @@ namespace DewPoint.Android.Helpers
             adView.AdSize = adSize;
             adView.AdUnitId = adUnitId;
 
-            var layout = new global::Android.Widget.LinearLayout.LayoutParams(global::Android.Views.ViewGroup.LayoutParams.WrapContent, global::Android.Views.ViewGroup.LayoutParams.WrapContent)
-            {
-                
-            };
+            var layout = new global::Android.Widget.LinearLayout.LayoutParams(global::Android.Views.ViewGroup.LayoutParams.WrapContent, global::Android.Views.ViewGroup.LayoutParams.WrapContent);
 
             adView.LayoutParameters = layout;
 
